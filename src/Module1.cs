@@ -17,35 +17,37 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern HWND__* GetFocus();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("ter32.dll", EntryPoint = "TerRepaint", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int TerRepaint(HWND__* hWnd, int repaint);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("ProgramNative", EntryPoint = "AssignObjet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern OBJET* AssignObjet(OBJET* target, OBJET* source);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("ProgramNative", EntryPoint = "GetBranchCount", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int GetBranchCount(OBJET* objet);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("ProgramNative", EntryPoint = "GetBranch", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern BRANCH* GetBranch(OBJET* objet, int index);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("ProgramNative", EntryPoint = "GetBranchId", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int GetBranchId(BRANCH* branch);
 
+    [DllImport("msvcrt.dll", EntryPoint = "strstr", CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* strstr(sbyte* str, sbyte* strSearch);
 
+    [DllImport("ProgramNative", EntryPoint = "LMwrite", CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int LMwrite(int fp, ushort* text);
@@ -89,7 +91,7 @@ internal unsafe partial class Module1
     {
         sbyte* last = null;
         sbyte* found = strstr(str, strSearch);
-        while (found != null)
+        while (found != null && *strSearch != 0)
         {
             last = found;
             // The next search starts one character past the previous match, so overlapping matches
@@ -115,12 +117,11 @@ internal unsafe partial class Module1
         }
 
         sbyte* found = strstr(str, substr);
-        while (found != null)
+        while (found != null && length != 0)
         {
             count++;
             // The search resumes past the whole match, so overlapping matches are not counted:
-            // "aaaa" holds "aa" twice, not three times. An empty substring gives length 0, and
-            // then the loop never advances.
+            // "aaaa" holds "aa" twice, not three times. An empty substring is found nowhere.
             found = strstr(found + length, substr);
         }
         return count;
